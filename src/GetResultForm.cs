@@ -300,8 +300,8 @@ namespace NVGateExcel
                             value = new object[LVres.HEAD.Size, 3];
                             // Spacing between points, assuming Size points spread evenly from
                             // Start to Stop. For example, Start 0, Stop 1000 and Size 401 give
-                            // 1000 / 400 = 2.5 per row. The X value written is the spacing times
-                            // j, so row 6 holds 0.
+                            // 1000 / 400 = 2.5 per row. The X value written is Start plus the
+                            // spacing times j, so row 6 holds Start.
                             LowFreq = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
 
                             // CVEC holds interleaved pairs, with the real part at 2*j and the
@@ -315,7 +315,7 @@ namespace NVGateExcel
 
                             for (int j = 0; j < LVres.HEAD.Size; j++)
                             {
-                                value[j, 0] = LowFreq * j;
+                                value[j, 0] = LVres.XREG.Start + LowFreq * j;
                                 // "E4" keeps four decimals in the mantissa, so 1234.5678 is
                                 // written as "1.2346E+003". The cell receives text in that form.
                                 value[j, 1] = AmpPhase[2*j].ToString("E4");
@@ -362,7 +362,7 @@ namespace NVGateExcel
                             }
                             for (int j = 0; j < LVres.HEAD.Size; j++)
                             {
-                                value[j, 0] = LowFreq * j;
+                                value[j, 0] = LVres.XREG.Start + LowFreq * j;
                                 value[j, 1] = AmpPhase2[2 * j].ToString("E4");
                                 value[j, 2] = AmpPhase2[2 * j + 1].ToString("E4");
                             }
@@ -387,7 +387,7 @@ namespace NVGateExcel
                             LowFreq = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
                             for (int j = 0; j < LVres.HEAD.Size; j++)
                             {
-                                value[j, 0] = LowFreq * j;
+                                value[j, 0] = LVres.XREG.Start + LowFreq * j;
                                 // Coherence and averaged spectra are real-valued, so they come
                                 // from RVEC with one value per point.
                                 value[j, 1] = LVres.RVEC.Data[j].ToString("E4");
@@ -413,7 +413,7 @@ namespace NVGateExcel
                             LowFreq = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
                             for (int j = 0; j < LVres.HEAD.Size; j++)
                             {
-                                value[j, 0] = LowFreq * j;
+                                value[j, 0] = LVres.XREG.Start + LowFreq * j;
                                 value[j, 1] = LVres.RVEC.Data[j].ToString("E4");
                             }
                             objRange = workbook.Range[workbook.Cells[6, col], workbook.Cells[6 + LVres.HEAD.Size - 1, col + 1]];
@@ -427,9 +427,13 @@ namespace NVGateExcel
             else
             {
 
-                // The shared X axis is built from the first listed result only. This branch
-                // therefore needs at least one item in the export list, and every result is taken
-                // to share that result's X range and point count.
+                // The shared X axis is built from the first listed result only, and every result is
+                // taken to share that result's X range and point count. With an empty export list
+                // nothing is written, as in the per-result layout.
+                if (exportListView.Items.Count == 0)
+                {
+                    return;
+                }
                 String[] lvstr2 = exportListView.Items[0].SubItems[1].Text.Split(new char[]{'/'});
                 NvResult res = nvGate.GetSavedResult(lvstr2[0], lvstr2[1], int.Parse(lvstr2[2]), int.Parse(lvstr2[3]), int.Parse(lvstr2[4]), int.Parse(lvstr2[5]));
 
@@ -451,7 +455,7 @@ namespace NVGateExcel
                 objRange.Value2 = header;
                 for (int j = 0; j < res.HEAD.Size; j++)
                 {
-                    value[j, 0] = LowFreq * j;
+                    value[j, 0] = res.XREG.Start + LowFreq * j;
                 }
                 workbook = Globals.ThisAddIn.Application.ActiveSheet;
                 objRange = workbook.Range[workbook.Cells[6, col], workbook.Cells[6 + res.HEAD.Size - 1, col]];
@@ -619,7 +623,8 @@ namespace NVGateExcel
 
         private void exportListView_DragEnter(object sender, DragEventArgs e)
         {
-            e.Effect = e.AllowedEffect;
+            // Only an item of this list can be dropped; other data, such as a file, is refused.
+            e.Effect = e.Data.GetDataPresent(typeof(ListViewItem)) ? e.AllowedEffect : DragDropEffects.None;
         }
 
         private void exportListView_DragDrop(object sender, DragEventArgs e)
@@ -658,9 +663,10 @@ namespace NVGateExcel
             {
                 //特定の位置までドラッグしたら移動
                 Rectangle itemBounds = exportListView.GetItemRect(targetIndex);
-                // The mark goes after the item when the pointer is past the horizontal middle of
-                // that item's bounds, and before it otherwise.
-                if ((targetPoint.X > itemBounds.Left + (itemBounds.Width / 2)))
+                // The rows are stacked vertically, so the mark goes after the item when the
+                // pointer is below the vertical middle of that item's bounds, and before it
+                // otherwise.
+                if ((targetPoint.Y > itemBounds.Top + (itemBounds.Height / 2)))
                 {
                     this.exportListView.InsertionMark.AppearsAfterItem = true;
                 }

@@ -128,6 +128,9 @@ namespace NVGateExcel.Tests
         [Fact]
         public void ExportWritesABlockPerResultInBothLayouts()
         {
+            Run(form => Control<Button>(form, "excelButton").PerformClick());
+            Assert.Equal("\n", Sheet());
+
             Run(form => Export(form, true, false, 0, 2));
             Assert.Equal(
                 "P1\t\t\tP1\t\n" +
