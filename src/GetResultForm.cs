@@ -167,16 +167,16 @@ namespace NVGateExcel
                         string[] ave = new string[] { nvGate.GetSavedResultCap(prjListBox.Text, mesName, list[i].ModuleID, (int)list[i].ProcessId, (int)list[i].ChannelNumber, (int)list[i].ReferenceNumber), prjListBox.Text + "/" + mesName + "/" + list[i].ModuleID.ToString() + "/" + list[i].ProcessId.ToString() + "/" + list[i].ChannelNumber.ToString() + "/" + list[i].ReferenceNumber.ToString() + "/" + list[i].InputName + "/" + list[i].ReferenceName};
                         // Only averaged spectra are checked for duplicates. An entry whose caption
                         // is already in the list, from any selected measurement, is skipped.
-                        bool lachk = true;
+                        bool notListed = true;
                         foreach (ListViewItem lvi in resListView.Items)
                         {
                             if (lvi.Text == ave[0])
                             {
-                                lachk = false;
+                                notListed = false;
                             }
                         }
 
-                        if ( lachk )
+                        if ( notListed )
                         {
                             ListViewItem lvt = new ListViewItem(ave);
                             resListView.Items.Add(lvt);
@@ -206,7 +206,7 @@ namespace NVGateExcel
             }
         }
 
-        private void allSelectButton_Click(object sender, EventArgs e)
+        private void allAddButton_Click(object sender, EventArgs e)
         {
             for (int i = 0; i < resListView.Items.Count; i++)
             {
@@ -243,7 +243,7 @@ namespace NVGateExcel
         }
         private void excelButton_Click(object sender, EventArgs e)
         {
-		    Excel.Worksheet workbook;
+            Excel.Worksheet worksheet;
             Excel.Range objRange;
             // Next free worksheet column. Each block takes rows 1 to 5 for headers (project,
             // caption, result kind, column titles, units), and its data starts at row 6.
@@ -258,7 +258,7 @@ namespace NVGateExcel
                 for(int i=0; i < exportListView.Items.Count; i++)
                 {
 
-                    float LowFreq;
+                    float xStep;
                     
 
                     String[] lvstr = exportListView.Items[i].SubItems[1].Text.Split(new char[] { '/' });
@@ -293,8 +293,8 @@ namespace NVGateExcel
                             
                             // Data goes to whichever sheet is active when the button is pressed,
                             // overwriting the cells from row 1 down.
-                            workbook = Globals.ThisAddIn.Application.ActiveSheet;
-                            objRange = workbook.Range[workbook.Cells[1, col], workbook.Cells[5, col + 2]];
+                            worksheet = Globals.ThisAddIn.Application.ActiveSheet;
+                            objRange = worksheet.Range[worksheet.Cells[1, col], worksheet.Cells[5, col + 2]];
                             objRange.Value2 = header;
                         
                             value = new object[LVres.HEAD.Size, 3];
@@ -302,26 +302,26 @@ namespace NVGateExcel
                             // Start to Stop. For example, Start 0, Stop 1000 and Size 401 give
                             // 1000 / 400 = 2.5 per row. The X value written is Start plus the
                             // spacing times j, so row 6 holds Start.
-                            LowFreq = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
+                            xStep = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
 
                             // CVEC holds interleaved pairs, with the real part at 2*j and the
                             // imaginary part at 2*j+1. It must therefore have at least 2*Size
                             // elements. In real/imaginary mode the raw array is written as-is.
-                            float[] AmpPhase = LVres.CVEC.Data;
+                            float[] h1AmpPhase = LVres.CVEC.Data;
                             if (compCheckBox.Checked == false)
                             {
-                                TransformAmpPhaseSpc(LVres.CVEC.Data, out AmpPhase);
+                                TransformAmpPhaseSpc(LVres.CVEC.Data, out h1AmpPhase);
                             }
 
                             for (int j = 0; j < LVres.HEAD.Size; j++)
                             {
-                                value[j, 0] = LVres.XREG.Start + LowFreq * j;
+                                value[j, 0] = LVres.XREG.Start + xStep * j;
                                 // "E4" keeps four decimals in the mantissa, so 1234.5678 is
                                 // written as "1.2346E+003". The cell receives text in that form.
-                                value[j, 1] = AmpPhase[2*j].ToString("E4");
-                                value[j, 2] = AmpPhase[2*j+1].ToString("E4");
+                                value[j, 1] = h1AmpPhase[2*j].ToString("E4");
+                                value[j, 2] = h1AmpPhase[2*j+1].ToString("E4");
                             }
-                            objRange = workbook.Range[workbook.Cells[6, col], workbook.Cells[6 + LVres.HEAD.Size-1, col + 2]];
+                            objRange = worksheet.Range[worksheet.Cells[6, col], worksheet.Cells[6 + LVres.HEAD.Size-1, col + 2]];
                             objRange.Value2 = value;
                             col = col + 3;
                             break;
@@ -348,25 +348,25 @@ namespace NVGateExcel
                                 header[4, 1] = LVres.HEAD.UnitName;
                                 header[4, 2] = "Deg";
                             }
-                            workbook = Globals.ThisAddIn.Application.ActiveSheet;
-                            objRange = workbook.Range[workbook.Cells[1, col], workbook.Cells[5, col + 2]];
+                            worksheet = Globals.ThisAddIn.Application.ActiveSheet;
+                            objRange = worksheet.Range[worksheet.Cells[1, col], worksheet.Cells[5, col + 2]];
                             objRange.Value2 = header;
                         
                             value = new object[LVres.HEAD.Size, 3];
-                            LowFreq = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
+                            xStep = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
 
-                            float[] AmpPhase2 = LVres.CVEC.Data;
+                            float[] h2AmpPhase = LVres.CVEC.Data;
                             if (compCheckBox.Checked == false)
                             {
-                                TransformAmpPhaseSpc(LVres.CVEC.Data, out AmpPhase2);
+                                TransformAmpPhaseSpc(LVres.CVEC.Data, out h2AmpPhase);
                             }
                             for (int j = 0; j < LVres.HEAD.Size; j++)
                             {
-                                value[j, 0] = LVres.XREG.Start + LowFreq * j;
-                                value[j, 1] = AmpPhase2[2 * j].ToString("E4");
-                                value[j, 2] = AmpPhase2[2 * j + 1].ToString("E4");
+                                value[j, 0] = LVres.XREG.Start + xStep * j;
+                                value[j, 1] = h2AmpPhase[2 * j].ToString("E4");
+                                value[j, 2] = h2AmpPhase[2 * j + 1].ToString("E4");
                             }
-                            objRange = workbook.Range[workbook.Cells[6, col], workbook.Cells[6 + LVres.HEAD.Size-1, col + 2]];
+                            objRange = worksheet.Range[worksheet.Cells[6, col], worksheet.Cells[6 + LVres.HEAD.Size-1, col + 2]];
                             objRange.Value2 = value;
                             col = col + 3;
                             break;
@@ -379,20 +379,20 @@ namespace NVGateExcel
                             header[3, 1] = "Y軸";
                             header[4, 0] = LVres.XREG.UnitName;
                             header[4, 1] = LVres.HEAD.UnitName;
-                            workbook = Globals.ThisAddIn.Application.ActiveSheet;
-                            objRange = workbook.Range[workbook.Cells[1, col], workbook.Cells[5, col + 1]];
+                            worksheet = Globals.ThisAddIn.Application.ActiveSheet;
+                            objRange = worksheet.Range[worksheet.Cells[1, col], worksheet.Cells[5, col + 1]];
                             objRange.Value2 = header;
                         
                             value = new object[LVres.HEAD.Size, 2];
-                            LowFreq = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
+                            xStep = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
                             for (int j = 0; j < LVres.HEAD.Size; j++)
                             {
-                                value[j, 0] = LVres.XREG.Start + LowFreq * j;
+                                value[j, 0] = LVres.XREG.Start + xStep * j;
                                 // Coherence and averaged spectra are real-valued, so they come
                                 // from RVEC with one value per point.
                                 value[j, 1] = LVres.RVEC.Data[j].ToString("E4");
                             }
-                            objRange = workbook.Range[workbook.Cells[6, col], workbook.Cells[6 + LVres.HEAD.Size - 1, col + 1]];
+                            objRange = worksheet.Range[worksheet.Cells[6, col], worksheet.Cells[6 + LVres.HEAD.Size - 1, col + 1]];
                             objRange.Value2 = value;
                             col=col+2;
                             break;
@@ -405,18 +405,18 @@ namespace NVGateExcel
                             header[3, 1] = "Y軸";
                             header[4, 0] = LVres.XREG.UnitName;
                             header[4, 1] = LVres.HEAD.UnitName;
-                            workbook = Globals.ThisAddIn.Application.ActiveSheet;
-                            objRange = workbook.Range[workbook.Cells[1, col], workbook.Cells[5, col + 1]];
+                            worksheet = Globals.ThisAddIn.Application.ActiveSheet;
+                            objRange = worksheet.Range[worksheet.Cells[1, col], worksheet.Cells[5, col + 1]];
                             objRange.Value2 = header;
                         
                             value = new object[LVres.HEAD.Size, 2];
-                            LowFreq = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
+                            xStep = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
                             for (int j = 0; j < LVres.HEAD.Size; j++)
                             {
-                                value[j, 0] = LVres.XREG.Start + LowFreq * j;
+                                value[j, 0] = LVres.XREG.Start + xStep * j;
                                 value[j, 1] = LVres.RVEC.Data[j].ToString("E4");
                             }
-                            objRange = workbook.Range[workbook.Cells[6, col], workbook.Cells[6 + LVres.HEAD.Size - 1, col + 1]];
+                            objRange = worksheet.Range[worksheet.Cells[6, col], worksheet.Cells[6 + LVres.HEAD.Size - 1, col + 1]];
                             objRange.Value2 = value;
                             col=col+2;
                             break;
@@ -437,8 +437,8 @@ namespace NVGateExcel
                 String[] lvstr2 = exportListView.Items[0].SubItems[1].Text.Split(new char[]{'/'});
                 NvResult res = nvGate.GetSavedResult(lvstr2[0], lvstr2[1], int.Parse(lvstr2[2]), int.Parse(lvstr2[3]), int.Parse(lvstr2[4]), int.Parse(lvstr2[5]));
 
-                float LowFreq;
-                LowFreq = (res.XREG.Stop - res.XREG.Start) / (res.HEAD.Size - 1);
+                float xStep;
+                xStep = (res.XREG.Stop - res.XREG.Start) / (res.HEAD.Size - 1);
 
                 object[,] header;
                 object[,] value;
@@ -448,17 +448,17 @@ namespace NVGateExcel
 
                 header[0, 0] = "X軸";
                 header[1, 0] = res.XREG.UnitName;
-                workbook = Globals.ThisAddIn.Application.ActiveSheet;
+                worksheet = Globals.ThisAddIn.Application.ActiveSheet;
                 // The shared X column gets only the title and unit rows (4 and 5), which line up
                 // with the per-result title rows.
-                objRange = workbook.Range[workbook.Cells[4, col], workbook.Cells[5, col]];
+                objRange = worksheet.Range[worksheet.Cells[4, col], worksheet.Cells[5, col]];
                 objRange.Value2 = header;
                 for (int j = 0; j < res.HEAD.Size; j++)
                 {
-                    value[j, 0] = res.XREG.Start + LowFreq * j;
+                    value[j, 0] = res.XREG.Start + xStep * j;
                 }
-                workbook = Globals.ThisAddIn.Application.ActiveSheet;
-                objRange = workbook.Range[workbook.Cells[6, col], workbook.Cells[6 + res.HEAD.Size - 1, col]];
+                worksheet = Globals.ThisAddIn.Application.ActiveSheet;
+                objRange = worksheet.Range[worksheet.Cells[6, col], worksheet.Cells[6 + res.HEAD.Size - 1, col]];
                 objRange.Value2 = value;
                 // Column 1 holds the shared X axis, so the results start at column 2. Complex
                 // results take 2 columns each and real results take 1.
@@ -490,8 +490,8 @@ namespace NVGateExcel
                                 header[4, 1] = "Deg";
                             }
 
-                            workbook = Globals.ThisAddIn.Application.ActiveSheet;
-                            objRange = workbook.Range[workbook.Cells[1, col], workbook.Cells[5, col + 1]];
+                            worksheet = Globals.ThisAddIn.Application.ActiveSheet;
+                            objRange = worksheet.Range[worksheet.Cells[1, col], worksheet.Cells[5, col + 1]];
                             objRange.Value2 = header;
                         
                             value = new object[LVres.HEAD.Size, 2];
@@ -507,7 +507,7 @@ namespace NVGateExcel
                                 value[j, 0] = h1AmpPhase[2 * j].ToString("E4");
                                 value[j, 1] = h1AmpPhase[2 * j + 1].ToString("E4");
                             }
-                            objRange = workbook.Range[workbook.Cells[6, col], workbook.Cells[6 + LVres.HEAD.Size-1, col + 1]];
+                            objRange = worksheet.Range[worksheet.Cells[6, col], worksheet.Cells[6 + LVres.HEAD.Size-1, col + 1]];
                             objRange.Value2 = value;
                             col = col + 2;
                             break;
@@ -531,8 +531,8 @@ namespace NVGateExcel
                                 header[4, 1] = "Deg";
                             }
                             
-                            workbook = Globals.ThisAddIn.Application.ActiveSheet;
-                            objRange = workbook.Range[workbook.Cells[1, col], workbook.Cells[5, col + 1]];
+                            worksheet = Globals.ThisAddIn.Application.ActiveSheet;
+                            objRange = worksheet.Range[worksheet.Cells[1, col], worksheet.Cells[5, col + 1]];
                             objRange.Value2 = header;
                         
                             value = new object[LVres.HEAD.Size, 2];
@@ -542,13 +542,13 @@ namespace NVGateExcel
                                 TransformAmpPhaseSpc(LVres.CVEC.Data, out h2AmpPhase);
                             }
 
-                            LowFreq = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
+                            xStep = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
                             for (int j = 0; j < LVres.HEAD.Size; j++)
                             {
                                 value[j, 0] = h2AmpPhase[2 * j].ToString("E4");
                                 value[j, 1] = h2AmpPhase[2 * j + 1].ToString("E4");
                             }
-                            objRange = workbook.Range[workbook.Cells[6, col], workbook.Cells[6 + LVres.HEAD.Size-1, col + 1]];
+                            objRange = worksheet.Range[worksheet.Cells[6, col], worksheet.Cells[6 + LVres.HEAD.Size-1, col + 1]];
                             objRange.Value2 = value;
                             col = col + 2;
                             break;
@@ -559,16 +559,16 @@ namespace NVGateExcel
                             header[2, 0] = "コヒーレンス";
                             header[3, 0] = "Y軸";
                             header[4, 0] = LVres.HEAD.UnitName;
-                            workbook = Globals.ThisAddIn.Application.ActiveSheet;
-                            objRange = workbook.Range[workbook.Cells[1, col], workbook.Cells[5, col]];
+                            worksheet = Globals.ThisAddIn.Application.ActiveSheet;
+                            objRange = worksheet.Range[worksheet.Cells[1, col], worksheet.Cells[5, col]];
                             objRange.Value2 = header;
                             value = new object[LVres.HEAD.Size, 1];
-                            LowFreq = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
+                            xStep = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
                             for (int j = 0; j < LVres.HEAD.Size; j++)
                             {
                                 value[j, 0] = LVres.RVEC.Data[j].ToString("E4");
                             }
-                            objRange = workbook.Range[workbook.Cells[6, col], workbook.Cells[6 + LVres.HEAD.Size-1, col]];
+                            objRange = worksheet.Range[worksheet.Cells[6, col], worksheet.Cells[6 + LVres.HEAD.Size-1, col]];
                             objRange.Value2 = value;
                             col++;
                             break;
@@ -579,17 +579,17 @@ namespace NVGateExcel
                             header[2, 0] = "平均スペクトラム";
                             header[3, 0] = "Y軸";
                             header[4, 0] = LVres.HEAD.UnitName;
-                            workbook = Globals.ThisAddIn.Application.ActiveSheet;
-                            objRange = workbook.Range[workbook.Cells[1, col], workbook.Cells[5, col]];
+                            worksheet = Globals.ThisAddIn.Application.ActiveSheet;
+                            objRange = worksheet.Range[worksheet.Cells[1, col], worksheet.Cells[5, col]];
                             objRange.Value2 = header;
                         
                             value = new object[LVres.HEAD.Size, 1];
-                            LowFreq = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
+                            xStep = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
                             for (int j = 0; j < LVres.HEAD.Size; j++)
                             {
                                 value[j, 0] = LVres.RVEC.Data[j].ToString("E4");
                             }
-                            objRange = workbook.Range[workbook.Cells[6, col], workbook.Cells[6 + LVres.HEAD.Size - 1, col]];
+                            objRange = worksheet.Range[worksheet.Cells[6, col], worksheet.Cells[6 + LVres.HEAD.Size - 1, col]];
                             objRange.Value2 = value;
                             col++;
                             break;
@@ -631,24 +631,25 @@ namespace NVGateExcel
         {
             // The insertion mark set during DragOver gives the drop position. A value of -1 means
             // the pointer is over no item, so the drop is ignored.
-            int x = this.exportListView.InsertionMark.Index;
+            int dropIndex = this.exportListView.InsertionMark.Index;
             // マウスがドラッグされている位置を取得
-            if (x == -1)
+            if (dropIndex == -1)
                 return;
             
             //つかんだアイテムが後ろにいくとき
             if (exportListView.InsertionMark.AppearsAfterItem)
             {
-                x++;
+                dropIndex++;
             }
 
             ListViewItem itm = (ListViewItem)e.Data.GetData(typeof(ListViewItem));
 
 
             // Insert a copy at the target before removing the original. The same item cannot sit
-            // in the list twice, and inserting first keeps x valid. If the original was above x,
-            // its removal shifts the copy up into the slot just before the original target.
-            this.exportListView.Items.Insert(x, (ListViewItem)itm.Clone());
+            // in the list twice, and inserting first keeps dropIndex valid. If the original was
+            // above it, its removal shifts the copy up into the slot just before the original
+            // target.
+            this.exportListView.Items.Insert(dropIndex, (ListViewItem)itm.Clone());
             this.exportListView.Items.Remove(itm);
 
         }
@@ -936,7 +937,7 @@ namespace NVGateExcel
             this.allAddButton.Text = "全て追加";
             this.allAddButton.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.allAddButton.UseVisualStyleBackColor = true;
-            this.allAddButton.Click += new System.EventHandler(this.allSelectButton_Click);
+            this.allAddButton.Click += new System.EventHandler(this.allAddButton_Click);
             // 
             // addButton
             // 
