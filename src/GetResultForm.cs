@@ -437,8 +437,7 @@ namespace NVGateExcel
                 String[] lvstr2 = exportListView.Items[0].SubItems[1].Text.Split(new char[]{'/'});
                 NvResult res = nvGate.GetSavedResult(lvstr2[0], lvstr2[1], int.Parse(lvstr2[2]), int.Parse(lvstr2[3]), int.Parse(lvstr2[4]), int.Parse(lvstr2[5]));
 
-                float xStep;
-                xStep = (res.XREG.Stop - res.XREG.Start) / (res.HEAD.Size - 1);
+                float xStep = (res.XREG.Stop - res.XREG.Start) / (res.HEAD.Size - 1);
 
                 object[,] header;
                 object[,] value;
@@ -457,7 +456,6 @@ namespace NVGateExcel
                 {
                     value[j, 0] = res.XREG.Start + xStep * j;
                 }
-                worksheet = Globals.ThisAddIn.Application.ActiveSheet;
                 objRange = worksheet.Range[worksheet.Cells[6, col], worksheet.Cells[6 + res.HEAD.Size - 1, col]];
                 objRange.Value2 = value;
                 // Column 1 holds the shared X axis, so the results start at column 2. Complex
@@ -542,7 +540,6 @@ namespace NVGateExcel
                                 TransformAmpPhaseSpc(LVres.CVEC.Data, out h2AmpPhase);
                             }
 
-                            xStep = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
                             for (int j = 0; j < LVres.HEAD.Size; j++)
                             {
                                 value[j, 0] = h2AmpPhase[2 * j].ToString("E4");
@@ -563,7 +560,6 @@ namespace NVGateExcel
                             objRange = worksheet.Range[worksheet.Cells[1, col], worksheet.Cells[5, col]];
                             objRange.Value2 = header;
                             value = new object[LVres.HEAD.Size, 1];
-                            xStep = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
                             for (int j = 0; j < LVres.HEAD.Size; j++)
                             {
                                 value[j, 0] = LVres.RVEC.Data[j].ToString("E4");
@@ -584,7 +580,6 @@ namespace NVGateExcel
                             objRange.Value2 = header;
                         
                             value = new object[LVres.HEAD.Size, 1];
-                            xStep = (LVres.XREG.Stop - LVres.XREG.Start) / (LVres.HEAD.Size - 1);
                             for (int j = 0; j < LVres.HEAD.Size; j++)
                             {
                                 value[j, 0] = LVres.RVEC.Data[j].ToString("E4");
